@@ -23,6 +23,17 @@ namespace NdefTagEmulator
             MessagingCenter.Subscribe<Application>(Application.Current, "HideAds", a => { adMobView.IsVisible = false; }, null);
             MessagingCenter.Subscribe<Application>(Application.Current, "ShowAds", a => { adMobView.IsVisible = true; }, null);
         }
+        void Apps_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                AppsPage p = new AppsPage();
+                Navigation.PushModalAsync(p, true);
+            }
+            catch
+            {
+            }
+        }
         public Command LinkMidanexCommand
         {
             get

@@ -5,6 +5,8 @@ using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter;
+using NdefTagEmulator.Interfaces;
+using NdefTagEmulator.Services;
 
 namespace NdefTagEmulator
 {
@@ -24,6 +26,10 @@ namespace NdefTagEmulator
                 })
                 .InFocusDisplaying(Com.OneSignal.Abstractions.OSInFocusDisplayOption.Notification)
                 .EndInit();
+
+            DependencyService.RegisterSingleton(new Settings());
+            DependencyService.RegisterSingleton(new TagDatabaseService());
+            DependencyService.RegisterSingleton<INFCService>(new NFCService());
 
             MainPage = new MainPage();
         }

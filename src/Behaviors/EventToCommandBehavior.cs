@@ -1,0 +1,59 @@
+using System;
+using System.Reflection;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace NdefTagEmulator.Behaviors
+{
+    public class EventToCommandBehavior : Behavior<View>
+    {
+        public static readonly BindableProperty EventNameProperty = BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
+
+        View associatedObject;
+        EventInfo eventInfo;
+        Delegate handler;
+
+        public string EventName
+        {
+            get => (string)GetValue(EventNameProperty);
+            set => SetValue(EventNameProperty, value);
+        }
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        protected override void OnAttachedTo(View bindable)
+        {
+            base.OnAttachedTo(bindable);
+            associatedObject = bindable;
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnBindingContextChanged;
+            eventInfo = bindable.GetType().GetRuntimeEvent(EventName);
+            handler = GetType().GetTypeInfo().GetDeclaredMethod(nameof(OnEvent)).CreateDelegate(eventInfo.EventHandlerType, this);
+            eventInfo.AddEventHandler(bindable, handler);
+        }
+
+        protected override void OnDetachingFrom(View bindable)
+        {
+            eventInfo.RemoveEventHandler(bindable, handler);
+            bindable.BindingContextChanged -= OnBindingContextChanged;
+            associatedObject = null;
+            base.OnDetachingFrom(bindable);
+        }
+
+        void OnBindingContextChanged(object sender, EventArgs e)
+        {
+            BindingContext = associatedObject.BindingContext;
+        }
+
+        void OnEvent(object sender, object eventArgs)
+        {
+            if (Command != null && Command.CanExecute(eventArgs))
+                Command.Execute(eventArgs);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace NdefTagEmulator.Controls
+{
+    public class ExtendedEditor : Editor
+    {
+    }
+}
