@@ -14,6 +14,7 @@ namespace NdefTagEmulator {
         List<string> emulationModes;
         int emulationMode;
 
+        int runCount;
         static bool isRateDisplayed;
         bool isProcessing;
 
@@ -39,6 +40,7 @@ namespace NdefTagEmulator {
                 tbTag.Text = tags.FirstOrDefault(t => t.IsDefault).Data;
             }
 
+            runCount = settings.RunCount;
             try {
                 if (!(settings.RunCount == 4 || settings.RunCount == 7 || settings.RunCount == 15 || settings.RunCount == 27 || settings.RunCount == 42 || settings.RunCount == 63 || settings.RunCount == 88 ||
                    settings.RunCount == 99) || settings.IsRated) {
@@ -61,8 +63,8 @@ namespace NdefTagEmulator {
         protected override void OnAppearing() {
             base.OnAppearing();
 
-            if (settings.RunCount == 7 || settings.RunCount == 15 || settings.RunCount == 27 || settings.RunCount == 42 || settings.RunCount == 63 || settings.RunCount == 88 ||
-                   settings.RunCount == 99) {
+            if (runCount == 7 || runCount == 15 || runCount == 27 || runCount == 42 || runCount == 63 || runCount == 88 ||
+                   runCount == 99) {
                 if (!settings.IsRated) {
                     if (!isRateDisplayed) {
                         RateApp();

@@ -46,6 +46,14 @@ namespace NdefTagEmulator
             AutoEmulation = settings.AutoEmulation;
             BindingContext = this;
             this.mainPage = mainPage;
+
+            MessagingCenter.Subscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "HideAds", (a) => {
+                adMobView.IsVisible = false;
+            });
+
+            MessagingCenter.Subscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ShowAds", (a) => {
+                adMobView.IsVisible = true;
+            });
         }
 
         public ObservableCollection<TagModel> Tags => tags;

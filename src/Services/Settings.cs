@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NdefTagEmulator.Models;
 using Xamarin.Forms;
 
@@ -149,7 +150,10 @@ namespace NdefTagEmulator.Services
         public void SaveTags(List<TagModel> tags)
         {
             Tags = string.Empty;
-            Application.Current.Properties.Clear();
+            foreach (var key in Application.Current.Properties.Keys.Where(k => k.StartsWith("Tag")).ToList())
+            {
+                Application.Current.Properties.Remove(key);
+            }
             foreach (var tag in tags)
             {
                 Tags += tag.Id + "|";
