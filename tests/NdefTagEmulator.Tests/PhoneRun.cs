@@ -31,14 +31,20 @@ namespace NdefTagEmulator.Tests
         public static string DataFolder => Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents");
 
         /// <summary>
-        /// A fresh, empty data folder for the next start, with these stored properties (JSON) when given
+        /// A saved tag "Door" with the data "open sesame", the default one, as stored properties
         /// </summary>
-        public static void NewDataFolder(string properties = null)
+        public const string DoorTag = "\"Tags\": \"a|\", \"TagIda\": \"a\", \"TagNamea\": \"Door\", \"TagDataa\": \"open sesame\", \"TagDefaulta\": true";
+
+        public static string Properties => File.ReadAllText(Path.Combine(DataFolder, "properties.json"));
+
+        /// <summary>
+        /// A fresh data folder for the next start, holding these stored properties (JSON members, as the phone keeps them)
+        /// </summary>
+        public static void NewDataFolder(string properties = "")
         {
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "ndef-tests", Guid.NewGuid().ToString()));
             Directory.CreateDirectory(DataFolder);
-            if (properties != null)
-                File.WriteAllText(Path.Combine(DataFolder, "properties.json"), properties);
+            File.WriteAllText(Path.Combine(DataFolder, "properties.json"), "{" + properties + "}");
         }
 
         public string Do(params string[] commands)
