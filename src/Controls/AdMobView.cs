@@ -14,7 +14,7 @@ namespace NdefTagEmulator.Controls
         }
 
         /// <summary>
-        /// The ad-free purchase takes effect at the next start, so it is read once.
+        /// Read when the banner is made: the ad-free purchase asks the user to restart the app
         /// </summary>
         public bool IsAdFree { get; } = new Settings().IsAdFree;
     }
