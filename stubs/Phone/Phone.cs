@@ -167,11 +167,12 @@ namespace PhoneStandIn
                 byte[] capabilities = Send(Convert.FromHexString("00B000000F"));
                 Send(0x00, 0xA4, 0x00, 0x0C, 0x02, capabilities[9], capabilities[10]);
                 byte[] length = Send(Convert.FromHexString("00B0000002"));
+                int size = length[0] << 8 | length[1];
                 var message = new List<byte>();
-                while (message.Count < (length[0] << 8 | length[1]))
+                while (message.Count < size)
                 {
                     int offset = 2 + message.Count;
-                    int chunk = Math.Min(capabilities[3] << 8 | capabilities[4], (length[0] << 8 | length[1]) - message.Count);
+                    int chunk = Math.Min(capabilities[3] << 8 | capabilities[4], size - message.Count);
                     byte[] data = Send(0x00, 0xB0, (byte)(offset >> 8), (byte)offset, (byte)chunk);
                     if (data.Length == 0)
                         throw new IOException("the tag gave no data at " + offset);
