@@ -223,7 +223,10 @@ namespace NdefTagEmulator.ViewModels
 
                             foreach (var tag in filteredTags)
                             {
-                                csv.Append(String.Join(",", new string[] { tag.TagHistory.Value, tag.TagHistory.Date.ToString() }));
+                                string value = tag.TagHistory.Value;
+                                if (value?.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                                    value = "\"" + value.Replace("\"", "\"\"") + "\"";
+                                csv.Append(String.Join(",", new string[] { value, tag.TagHistory.Date.ToString() }));
                                 csv.AppendLine();
                             }
 

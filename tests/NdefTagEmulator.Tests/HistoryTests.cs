@@ -63,6 +63,9 @@ namespace NdefTagEmulator.Tests
             Assert.Matches("^https://a.example,[^,\n]+\nfirst,[^,\n]+\n$", File.ReadAllText(path));
             phone.Do("answer OK", "type 4 first", "tap Export");
             Assert.Matches("^first,[^,\n]+\n$", File.ReadAllText(path));
+
+            phone.Do("answer OK", "tap Close", "type 5 Hello, \"world\"", "tap Emulate", "answer Cancel", "tap History", "type 4 world", "tap Export");
+            Assert.Matches("^\"Hello, \"\"world\"\"\",[^,\n]+\n$", File.ReadAllText(path));
         }
 
         [Fact]
