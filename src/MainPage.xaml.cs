@@ -89,7 +89,7 @@ namespace NdefTagEmulator {
 			get {
                 if (rateCommand == null) {
                     rateCommand = new Command(() => {
-                        Device.OpenUri(new Uri("https://play.google.com/store/apps/details?id=com.midanex.creditcardreader"));
+                        Device.OpenUri(new Uri("https://play.google.com/store/apps/details?id=com.midanex.ndeftagemulator"));
                     });
                 }
                 return rateCommand;
