@@ -9,7 +9,7 @@ namespace NdefTagEmulator
     public partial class AboutPage : ContentPage
     {
         Command linkMidanexCommand;
-        Command linkEmojiCommand;
+        Command linkMobileLprCommand;
         Command ccrCommand;
         Command isCommand;
         Command linkPrivacyCommand;
@@ -48,18 +48,18 @@ namespace NdefTagEmulator
                 return linkMidanexCommand;
             }
         }
-        public Command LinkEmojiCommand
+        public Command LinkMobileLprCommand
         {
             get
             {
-                if (linkEmojiCommand == null)
+                if (linkMobileLprCommand == null)
                 {
-                    linkEmojiCommand = new Command(() =>
+                    linkMobileLprCommand = new Command(() =>
                     {
                         Xamarin.Forms.Device.OpenUri(new Uri("https://play.google.com/store/apps/details?id=com.midanex.mobilelpr"));
                     });
                 }
-                return linkEmojiCommand;
+                return linkMobileLprCommand;
             }
         }
         public Command CCRCommand
